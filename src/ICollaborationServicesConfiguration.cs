@@ -1,0 +1,6 @@
+namespace VALNEVIK.Huxley.Cloud.Configuration
+{
+    public interface ICollaborationServicesConfiguration
+    {
+    }
+}
