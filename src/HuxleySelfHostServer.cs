@@ -119,6 +119,7 @@ namespace VALNEVIK.Huxley.Server.Common
 
             // Gateway Service must be opened first.
             HuxleyServiceHost hostInstance = _serviceHostFactory.CreateServiceHost(typeof(GatewayService));
+            _serviceHosts[typeof(GatewayService)] = new ServiceHostInfo { ServiceHost = hostInstance };
             OpenServiceHost(hostInstance);
 
             _libraryAccessServer.Start();
