@@ -38,6 +38,7 @@ namespace VALNEVIK.Huxley.Server.Common
         private readonly HuxleyServiceHostFactory _serviceHostFactory = new HuxleyServiceHostFactory();
         private readonly ILibraryAccessServer _libraryAccessServer;
         private readonly IEnumerable<ServiceDefinition> _serviceDefinitions;
+        private readonly ResolveEventHandler _assemblyResolveHandler;
 
         #endregion
 
@@ -71,9 +72,8 @@ namespace VALNEVIK.Huxley.Server.Common
             CloudConfiguration.SetCloudConfiguration(cloudConfig);
             _libraryAccessServer = libraryAccessServer ?? new LibraryAccessServer(_version);
 
-            // Each construction adds another resolver handler to the AppDomain, and none is ever
-            // removed.
-            AppDomain.CurrentDomain.AssemblyResolve += (new ARLive.Dynamic.Resolver.DynamicAssemblyResolver()).ResolveEventHandler;
+            // Each construction adds its own resolver handler to the AppDomain; Dispose removes it.
+            AppDomain.CurrentDomain.AssemblyResolve += _assemblyResolveHandler = (new ARLive.Dynamic.Resolver.DynamicAssemblyResolver()).ResolveEventHandler;
         }
 
         #endregion
@@ -83,15 +83,15 @@ namespace VALNEVIK.Huxley.Server.Common
         public void Dispose()
         {
             StopServices();
+            AppDomain.CurrentDomain.AssemblyResolve -= _assemblyResolveHandler;
 
             GC.SuppressFinalize(this);
         }
 
         public ServiceHost GetServiceHost<TServiceHostType>()
         {
-            // GetValueElseDefault on a missing type gives a null entry, so reading ServiceHost off
-            // it throws rather than returning null.
-            return _serviceHosts == null ? null : _serviceHosts.GetValueElseDefault(typeof(TServiceHostType)).ServiceHost;
+            // GetValueElseDefault on a missing type gives a null entry, so null is returned.
+            return _serviceHosts == null ? null : _serviceHosts.GetValueElseDefault(typeof(TServiceHostType))?.ServiceHost;
         }
 
         public void ObtainPersistentConnection()

@@ -18,6 +18,7 @@ namespace VALNEVIK.Huxley.Server.Common
         private static Timer _masterTimer;
 
         private static SqlCeConnection _connection;
+        private static readonly object SyncRoot = new object();
         private static string _sessionFilename;
         private static string _sessionConnectionString;
 
@@ -39,16 +40,19 @@ namespace VALNEVIK.Huxley.Server.Common
         }
 
         /// <summary>
-        /// Timers are stopped before disconnecting so no tick reopens the connection after
-        /// shutdown.
+        /// Timers are stopped before disconnecting, and under the ticks' lock, so no tick reopens
+        /// the connection after shutdown.
         /// </summary>
         internal static void Terminate()
         {
-            StopMasterTimer();
-            StopDumpTimer();
+            lock (SyncRoot)
+            {
+                StopMasterTimer();
+                StopDumpTimer();
 
-            DisconnectFromTemporaryDatabase();
-            Cleanup();
+                DisconnectFromTemporaryDatabase();
+                Cleanup();
+            }
         }
 
         private static void ConnectToTemporaryDatabase()
@@ -74,13 +78,20 @@ namespace VALNEVIK.Huxley.Server.Common
         }
 
         /// <summary>
-        /// Runs on a thread pool thread, so it can overlap with Terminate or the dump timer.
+        /// Runs on a thread pool thread, so it takes the lock that Terminate and the dump timer
+        /// hold, and does nothing once Terminate has dropped its timer.
         /// </summary>
         private static void MasterTimerElapsed(object sender, ElapsedEventArgs e)
         {
-            DisconnectFromTemporaryDatabase();
+            lock (SyncRoot)
+            {
+                if (sender != _masterTimer)
+                    return;
 
-            CreateAndEnableDumpTimer();
+                DisconnectFromTemporaryDatabase();
+
+                CreateAndEnableDumpTimer();
+            }
         }
 
         private static void DisconnectFromTemporaryDatabase()
@@ -114,11 +125,17 @@ namespace VALNEVIK.Huxley.Server.Common
 
         private static void DumpTimerElapsed(object sender, ElapsedEventArgs e)
         {
-            // Disabled first so the reconnect happens only once per master tick even though
-            // AutoReset is true.
-            _dumpTimer.Enabled = false;
+            lock (SyncRoot)
+            {
+                if (sender != _dumpTimer)
+                    return;
 
-            ConnectToTemporaryDatabase();
+                // Disabled first so the reconnect happens only once per master tick even though
+                // AutoReset is true.
+                _dumpTimer.Enabled = false;
+
+                ConnectToTemporaryDatabase();
+            }
         }
 
         private static void StopMasterTimer()

@@ -30,7 +30,7 @@ namespace VALNEVIK.Huxley.Server.Common.Tests
         }
 
         [Fact]
-        public void GetServiceHostReturnsTheOpenGatewayHost()
+        public void GetServiceHostReturnsTheOpenGatewayHostAndNullForOtherTypes()
         {
             using (var server = ServerTests.CreateServer())
             {
@@ -40,6 +40,7 @@ namespace VALNEVIK.Huxley.Server.Common.Tests
 
                 Assert.Equal(typeof(GatewayService), host.Description.ServiceType);
                 Assert.Equal(CommunicationState.Opened, host.State);
+                Assert.Null(server.GetServiceHost<IGatewayService>());
             }
         }
 
