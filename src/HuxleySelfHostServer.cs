@@ -73,7 +73,8 @@ namespace VALNEVIK.Huxley.Server.Common
             _libraryAccessServer = libraryAccessServer ?? new LibraryAccessServer(_version);
 
             // Each construction adds its own resolver handler to the AppDomain; Dispose removes it.
-            AppDomain.CurrentDomain.AssemblyResolve += _assemblyResolveHandler = (new ARLive.Dynamic.Resolver.DynamicAssemblyResolver()).ResolveEventHandler;
+            _assemblyResolveHandler = (new ARLive.Dynamic.Resolver.DynamicAssemblyResolver()).ResolveEventHandler;
+            AppDomain.CurrentDomain.AssemblyResolve += _assemblyResolveHandler;
         }
 
         #endregion
