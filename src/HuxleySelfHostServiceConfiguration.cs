@@ -39,7 +39,7 @@ namespace VALNEVIK.Huxley.Server.Common
         private readonly string _onlineEmailQueueCredentails;
         private readonly string _coreServicesApiUrl;
         private readonly string _coreServicesApiCertificateThumbprint;
-        private readonly long _analyticsOAuthCheckAccessElapsedTimeThresholdMsName;
+        private readonly long _analyticsOAuthCheckAccessElapsedTimeThresholdMs;
 
         private readonly string _huxleyClientId;
         private readonly string _huxleyClientSecret;
@@ -70,7 +70,7 @@ namespace VALNEVIK.Huxley.Server.Common
             _analyticsLoggerBatchPeriodMilliseconds = GetAnalyticsLoggerBatchPeriodMilliseconds();
             _analyticsRedisConnectionString = GetAnalyticsRedisConnectionString();
             _analyticsRedisListId = GetAnalyticsRedisListId();
-            _analyticsOAuthCheckAccessElapsedTimeThresholdMsName = GetOAuthCheckAccessElapsedTimeThresholdMs();
+            _analyticsOAuthCheckAccessElapsedTimeThresholdMs = GetOAuthCheckAccessElapsedTimeThresholdMs();
 
             _popeyeApiDeveloperKey = ConfigurationManager.AppSettings["PopeyeApiDeveloperKey"];
             _popeyeApiUrl = ConfigurationManager.AppSettings["PopeyeApiUrl"];
@@ -89,7 +89,7 @@ namespace VALNEVIK.Huxley.Server.Common
             {
                 timeSpan = TimeSpan.FromSeconds(100);
             }
-            _trinityRequestTimeout = new TimeSpan?(timeSpan);
+            _trinityRequestTimeout = timeSpan;
 
             int servicePointConnectionLimit;
             
@@ -287,7 +287,7 @@ namespace VALNEVIK.Huxley.Server.Common
 
         public long AnalyticsOAuthCheckAccessElapsedTimeThresholdMs
         {
-            get { return _analyticsOAuthCheckAccessElapsedTimeThresholdMsName; }
+            get { return _analyticsOAuthCheckAccessElapsedTimeThresholdMs; }
         }
 
         public bool AnalyticsLoggerEnabled
@@ -362,16 +362,16 @@ namespace VALNEVIK.Huxley.Server.Common
 
         private static long GetOAuthCheckAccessElapsedTimeThresholdMs()
         {
-            long analyticsOAuthCheckAccessElapsedTimeThresholdMsName;
+            long analyticsOAuthCheckAccessElapsedTimeThresholdMs;
             if (!long.TryParse(GetConfigurationSetting("Analytics.OAuthCheckAccess.ElapsedTimeThresholdMs"),
-                out analyticsOAuthCheckAccessElapsedTimeThresholdMsName))
+                out analyticsOAuthCheckAccessElapsedTimeThresholdMs))
             {
                 // -1 when unset or invalid, which is distinct from any real elapsed-time
                 // threshold.
-                analyticsOAuthCheckAccessElapsedTimeThresholdMsName = -1;
+                analyticsOAuthCheckAccessElapsedTimeThresholdMs = -1;
             }
 
-            return analyticsOAuthCheckAccessElapsedTimeThresholdMsName;
+            return analyticsOAuthCheckAccessElapsedTimeThresholdMs;
         }
 
         #endregion
