@@ -66,10 +66,9 @@ namespace VALNEVIK.Huxley.Server.Common
             _serviceDefinitions = serviceDefinitions;
             _maxFaultRetries = maxFaultRetries;
 
-            var cloudConfig = new HuxleySelfHostCloudConfiguration();
             // Registered globally before the library access server is built, so anything it reads
             // from the cloud configuration sees the self-host values.
-            CloudConfiguration.SetCloudConfiguration(cloudConfig);
+            CloudConfiguration.SetCloudConfiguration(new HuxleySelfHostCloudConfiguration());
             _libraryAccessServer = libraryAccessServer ?? new LibraryAccessServer(_version);
 
             // Each construction adds its own resolver handler to the AppDomain; Dispose removes it.
