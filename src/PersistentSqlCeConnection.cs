@@ -10,7 +10,7 @@ namespace VALNEVIK.Huxley.Server.Common
     /// </summary>
     internal static class PersistentSqlCeConnection
     {
-        private const string ConnectionStringSeed =
+        private const string ConnectionStringFormat =
             "Data Source={0};Max Database Size = 256;Persist Security Info = False";
 
         private static Timer _dumpTimer;
@@ -27,7 +27,7 @@ namespace VALNEVIK.Huxley.Server.Common
             // The file name is a new GUID in the temp folder, so each session gets its own
             // database file.
             _sessionFilename = Path.Combine(Path.GetTempPath(), string.Format("{0}.sdf", Guid.NewGuid()));
-            _sessionConnectionString = string.Format(ConnectionStringSeed, _sessionFilename);
+            _sessionConnectionString = string.Format(ConnectionStringFormat, _sessionFilename);
 
             using (var engine = new SqlCeEngine(_sessionConnectionString))
             {
